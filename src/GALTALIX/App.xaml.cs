@@ -2,6 +2,6 @@ namespace GALTALIX {
 	/// <summary>
 	/// Markup and startup settings are defined outside this class.
 	/// </summary>
-	public class App : System.Windows.Application {
+	public partial class App : System.Windows.Application {
 	}
 }

@@ -170,9 +170,10 @@ namespace GALTALIX {
 			// plugged in.
 			UsbComm.CheckForConnection();
 			ggp = new GGPDevice();
+			Arrti = new ArrtiDevice(ArrtiUpdate);
 
 			//Sets Pages
-			ConfigurePage = new Configure(ggp);
+			ConfigurePage = new Configure(ggp, Arrti);
 			// The updater page is built before About because About takes it as an argument.
 			UpdaterPage = new Updater(); ;
 			SupportPage = new Support();
@@ -204,6 +205,9 @@ namespace GALTALIX {
 			UpdateUi(UIUPdate.Device);
 		}
 		private void GGPUpdate() {
+			UpdateUi(UIUPdate.Device);
+		}
+		private void ArrtiUpdate(ArrtiDevice.ArrtiModules mod) {
 			UpdateUi(UIUPdate.Device);
 		}
 

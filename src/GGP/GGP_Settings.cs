@@ -490,7 +490,7 @@ namespace GGP
             new Static_Setting_Config(0x4011, 5, 4, 1, "On"  ),
             new Static_Setting_Config(0x4011, 3, 2, 2, "Driver and Passenger"  ),
             new Static_Setting_Config(0x4011, 1, 0, 3, "Driver"  ),
-            new Static_Setting_Config(0x4011, 7, 6, 4, "Passenger"  ),
+            new Static_Setting_Config(0x4011, 15, 14, 4, "Passenger"  ),
 
             new Static_Setting_Config(0x4012, 7, 6, 0, "Off"  ),
             new Static_Setting_Config(0x4012, 5, 4, 1, "On"  ),

@@ -3777,7 +3777,9 @@ namespace Arrti
                     }
                     else if (setting.Type == VehicleSettingSettingType.SetValue && action == VehicleSettingActionType.SetValue)
                     {
-                        data[0] = (byte)setValue;
+                        // setValue is the position in the page's list: a value list sends it as
+                        // is, a numeric setting the number at it, so "4" of trailer selection is 4.
+                        data[0] = (byte)(setting.UsesStrings ? setValue : setting.Min + setValue);
                         Send(MAJOR_CMD, setting.SetCmd, data, 1);
                     }
                 }
@@ -4371,11 +4373,11 @@ namespace Arrti
                         (action == VehicleSettingActionType.Increment || action == VehicleSettingActionType.Decrement))
                     {
                         bool send = false;
-                        // Decrement stops at 0. Increment stops at the last string for value
-                        // lists, or at Max for numeric settings such as headlamp sensitivity, 5.
+                        // Value lists stop at 0 and at their last string, numeric settings at Min
+                        // and Max, such as headlamp sensitivity's 1 and 5.
                         if (action == VehicleSettingActionType.Decrement)
                         {
-                            if (setting.CurrentValue > 0)
+                            if (setting.CurrentValue > (setting.UsesStrings ? 0 : setting.Min))
                             {
                                 data[0] = (byte)(setting.CurrentValue - 1);
                                 send = true;

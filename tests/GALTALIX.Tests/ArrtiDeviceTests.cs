@@ -173,6 +173,21 @@ namespace GALTALIX.Tests
         }
 
         [Fact]
+        public void VehicleSettingsCh41SendsTheValueOfANumericListAndThePositionOfAStringList()
+        {
+            ArrtiDevice arrti = VehicleSettings(0x20, 0x73, 0, 0, 0, 0, 0, 0, 0, 0, 0x04, 0);
+            int trailer = ((ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0)).Single().Key;
+            int mark = Module.Mark();
+
+            // Positions in the page's lists: "4" and "1" of Trailer Selection, the last brake setting.
+            SetSetting(arrti, SubMenuItem(arrti, trailer, "Trailer Selection").Key, VsAction.SetValue, 3);
+            SetSetting(arrti, SubMenuItem(arrti, trailer, "Trailer Selection").Key, VsAction.SetValue, 0);
+            SetSetting(arrti, SubMenuItem(arrti, trailer, "Trailer Brake Setting").Key, VsAction.SetValue, 3);
+            Assert.Equal(new[] { Frame(0x73, 0x97, 4), Frame(0x73, 0x97, 1), Frame(0x73, 0x9A, 3) },
+                Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+        }
+
+        [Fact]
         public void VehicleSettingsBm21StepsThroughValueLists()
         {
             // Consumption and distance units.
@@ -216,6 +231,23 @@ namespace GALTALIX.Tests
             SetSetting(arrti, SubMenuItem(arrti, top.Single().Key, "Headlamp Sensitivity").Key, VsAction.Increment);
             Assert.Equal(new[] { Frame(0x77, 0x01, 1), Frame(0x77, 0x07, 1), Frame(0x77, 0x13, 2) },
                 Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+        }
+
+        [Fact]
+        public void VehicleSettingsTy11DecrementStopsANumberAtItsMin()
+        {
+            // Headlamp sensitivity, 1 to 5, at 2 and then at 1.
+            ArrtiDevice arrti = VehicleSettings(0x02, 0x77, 0x02, 0);
+            int display = ((ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0)).Single().Key;
+            int headlamp = SubMenuItem(arrti, display, "Headlamp Sensitivity").Key;
+            Module.Reply(Frame(0x77, 0x15, 2));
+            int mark = Module.Mark();
+
+            SetSetting(arrti, headlamp, VsAction.Decrement);
+            Module.Reply(Frame(0x77, 0x15, 1));
+            SetSetting(arrti, headlamp, VsAction.Decrement);
+
+            Assert.Equal(new[] { Frame(0x77, 0x13, 1) }, Module.WrittenSince(mark).Where(r => r[2] == 0x77).Select(r => r.Take(6).ToArray()));
         }
 
         [Fact]

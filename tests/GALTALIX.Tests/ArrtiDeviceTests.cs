@@ -20,6 +20,14 @@ namespace GALTALIX.Tests
             return new byte[] { 0xAA, 0x55, major, minor, (byte)payload.Length }.Concat(payload).ToArray();
         }
 
+        /// <summary>
+        /// The frames written since the mark, each cut to its length.
+        /// </summary>
+        private static byte[][] FramesSince(int mark)
+        {
+            return Module.WrittenSince(mark).Select(r => r.Take(r[4] + 5).ToArray()).ToArray();
+        }
+
         private static bool Wrote(int mark, byte major, byte minor, params byte[] payload)
         {
             return Module.Wrote(mark, Frame(major, minor, payload));
@@ -144,8 +152,7 @@ namespace GALTALIX.Tests
             arrti.SetValue(Mod.InterfaceUserOptions, (int)Keys.SetChimeVolume, ArrtiDevice.IUOChimeVolumeValues.Normal);
             arrti.SetValue(Mod.InterfaceUserOptions, (int)Keys.SetRealTimeFade, (bool?)true);
             arrti.SetValue(Mod.InterfaceUserOptions, (int)Keys.SetHvacControl, (bool?)false);
-            Assert.Equal(new[] { Frame(0x90, 0x03, 1), Frame(0x90, 0x06, 0), Frame(0x90, 0x09, 15), Frame(0x90, 0x0C, 0), Frame(0x90, 0x0F, 1), Frame(0x90, 0x12, 0) },
-                Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+            Assert.Equal(new[] { Frame(0x90, 0x03, 1), Frame(0x90, 0x06, 0), Frame(0x90, 0x09, 15), Frame(0x90, 0x0C, 0), Frame(0x90, 0x0F, 1), Frame(0x90, 0x12, 0) }, FramesSince(mark));
         }
 
         [Fact]
@@ -168,8 +175,7 @@ namespace GALTALIX.Tests
             SetSetting(arrti, SubMenuItem(arrti, top[0].Key, "Clock Hour").Key, VsAction.Decrement);
             SetSetting(arrti, SubMenuItem(arrti, top[1].Key, "Tilt Side Mirrors in Reverse").Key, VsAction.Toggle);
             SetSetting(arrti, SubMenuItem(arrti, top[0].Key, "Language").Key, VsAction.SetValue, 2);
-            Assert.Equal(new[] { Frame(0x73, 0x88, 1), Frame(0x73, 0x88, 0), Frame(0x73, 0x10, 1), Frame(0x73, 0x01, 2) },
-                Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+            Assert.Equal(new[] { Frame(0x73, 0x88, 1), Frame(0x73, 0x88, 0), Frame(0x73, 0x10, 1), Frame(0x73, 0x01, 2) }, FramesSince(mark));
         }
 
         [Fact]
@@ -183,8 +189,7 @@ namespace GALTALIX.Tests
             SetSetting(arrti, SubMenuItem(arrti, trailer, "Trailer Selection").Key, VsAction.SetValue, 3);
             SetSetting(arrti, SubMenuItem(arrti, trailer, "Trailer Selection").Key, VsAction.SetValue, 0);
             SetSetting(arrti, SubMenuItem(arrti, trailer, "Trailer Brake Setting").Key, VsAction.SetValue, 3);
-            Assert.Equal(new[] { Frame(0x73, 0x97, 4), Frame(0x73, 0x97, 1), Frame(0x73, 0x9A, 3) },
-                Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+            Assert.Equal(new[] { Frame(0x73, 0x97, 4), Frame(0x73, 0x97, 1), Frame(0x73, 0x9A, 3) }, FramesSince(mark));
         }
 
         [Fact]
@@ -205,8 +210,7 @@ namespace GALTALIX.Tests
             SetSetting(arrti, SubMenuItem(arrti, top[0].Key, "Consumption Units").Key, VsAction.Increment);
             SetSetting(arrti, SubMenuItem(arrti, top[0].Key, "Consumption Units").Key, VsAction.Decrement);
             SetSetting(arrti, SubMenuItem(arrti, top[0].Key, "Distance Units").Key, VsAction.Increment);
-            Assert.Equal(new[] { Frame(0x74, 0x19, 2), Frame(0x74, 0x1C, 1) },
-                Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+            Assert.Equal(new[] { Frame(0x74, 0x19, 2), Frame(0x74, 0x1C, 1) }, FramesSince(mark));
         }
 
         [Fact]
@@ -229,8 +233,7 @@ namespace GALTALIX.Tests
             SetSetting(arrti, SubMenuItem(arrti, top.Single().Key, "Automatic Door Lock").Key, VsAction.Decrement);
             SetSetting(arrti, SubMenuItem(arrti, top.Single().Key, "Remote 2 Press Unlock").Key, VsAction.Toggle);
             SetSetting(arrti, SubMenuItem(arrti, top.Single().Key, "Headlamp Sensitivity").Key, VsAction.Increment);
-            Assert.Equal(new[] { Frame(0x77, 0x01, 1), Frame(0x77, 0x07, 1), Frame(0x77, 0x13, 2) },
-                Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+            Assert.Equal(new[] { Frame(0x77, 0x01, 1), Frame(0x77, 0x07, 1), Frame(0x77, 0x13, 2) }, FramesSince(mark));
         }
 
         [Fact]
@@ -247,7 +250,7 @@ namespace GALTALIX.Tests
             Module.Reply(Frame(0x77, 0x15, 1));
             SetSetting(arrti, headlamp, VsAction.Decrement);
 
-            Assert.Equal(new[] { Frame(0x77, 0x13, 1) }, Module.WrittenSince(mark).Where(r => r[2] == 0x77).Select(r => r.Take(6).ToArray()));
+            Assert.Equal(new[] { Frame(0x77, 0x13, 1) }, FramesSince(mark).Where(f => f[2] == 0x77));
         }
 
         [Fact]
@@ -266,8 +269,7 @@ namespace GALTALIX.Tests
             SetSetting(arrti, SubMenuItem(arrti, top.Single().Key, "Units").Key, VsAction.Increment);
             SetSetting(arrti, SubMenuItem(arrti, top.Single().Key, "Units").Key, VsAction.Decrement);
             SetSetting(arrti, SubMenuItem(arrti, top.Single().Key, "Language").Key, VsAction.Increment);
-            Assert.Equal(new[] { Frame(0x76, 0x04, 0), Frame(0x76, 0x01, 1) },
-                Module.WrittenSince(mark).Select(r => r.Take(6).ToArray()));
+            Assert.Equal(new[] { Frame(0x76, 0x04, 0), Frame(0x76, 0x01, 1) }, FramesSince(mark));
         }
 
         [Fact]
@@ -299,8 +301,7 @@ namespace GALTALIX.Tests
             mark = Module.Mark();
             arrti.SetValue(Mod.HVAC, (int)ArrtiDevice.HvacKeys.DriverTempSet, 70);
             arrti.SetValue(Mod.HVAC, (int)ArrtiDevice.HvacKeys.AcModeToggle, null);
-            Assert.Equal(new[] { Frame(0x20, 0x03, 70), Frame(0x20, 0x10) },
-                Module.WrittenSince(mark).Select(r => r.Take(r[4] + 5).ToArray()));
+            Assert.Equal(new[] { Frame(0x20, 0x03, 70), Frame(0x20, 0x10) }, FramesSince(mark));
         }
 
         [Fact]

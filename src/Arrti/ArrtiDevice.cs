@@ -2443,9 +2443,9 @@ namespace Arrti
             /// </summary>
             private void Start()
             {
-                // Fires once after 2000 ms: the handler disables the timer. System.Timers.Timer
-                // raises Elapsed on a thread pool thread, so these sends do not run on the UI
-                // thread.
+                // Fires once after 2000 ms: the handler disposes the timer that fired.
+                // System.Timers.Timer raises Elapsed on a thread pool thread, so these sends do not
+                // run on the UI thread.
                 _timer = new System.Timers.Timer(2000);
                 _timer.Elapsed += new System.Timers.ElapsedEventHandler(_timer_Elapsed);
                 _timer.Enabled = true;
@@ -2489,7 +2489,7 @@ namespace Arrti
                 {
                     Send(MAJOR_CMD, 0x13, null, 0);
                 }
-                _timer.Enabled = false;
+                ((System.Timers.Timer)sender).Dispose();
             }
         }
 
@@ -2744,6 +2744,10 @@ namespace Arrti
                             if (Settings.Door)
                             {
                                 modes.Add(IUOProg12VOutModeValues.Door);
+                            }
+                            if (Settings.Alpine)
+                            {
+                                modes.Add(IUOProg12VOutModeValues.Alpine);
                             }
                             if (Settings.Trunk)
                             {
@@ -3471,9 +3475,10 @@ namespace Arrti
                         }
                         if (Settings[i].ItemKey == (int)CH41_ItemKeys.CompassCalibration)
                         {
-                            //calibration reports running/idle, turn it into started/complete
+                            //calibration reports running/idle, turn it into started/complete; a
+                            //repeated running report keeps it started
                             byte running = data[5];
-                            if (Settings[i].CurrentValue == 0 && running == 1)
+                            if (Settings[i].CurrentValue != 1 && running == 1)
                             {
                                 Settings[i].CurrentValue = 2;
                             }

@@ -153,6 +153,11 @@ namespace GALTALIX.Tests
             arrti.SetValue(Mod.InterfaceUserOptions, (int)Keys.SetRealTimeFade, (bool?)true);
             arrti.SetValue(Mod.InterfaceUserOptions, (int)Keys.SetHvacControl, (bool?)false);
             Assert.Equal(new[] { Frame(0x90, 0x03, 1), Frame(0x90, 0x06, 0), Frame(0x90, 0x09, 15), Frame(0x90, 0x0C, 0), Frame(0x90, 0x0F, 1), Frame(0x90, 0x12, 0) }, FramesSince(mark));
+
+            // Every 12 V output mode, Alpine footbrake among them, in the order of the enum.
+            Module.Reply(Frame(0x90, 0x02, 0xFA, 0x00));
+            Assert.Equal((ArrtiDevice.IUOProg12VOutModeValues[])System.Enum.GetValues(typeof(ArrtiDevice.IUOProg12VOutModeValues)),
+                arrti.GetValue(Mod.InterfaceUserOptions, (int)Keys.GetAllAvailableProg12VOutModes));
         }
 
         [Fact]

@@ -118,11 +118,12 @@ namespace USB
                             devicefound = true;
                             usbDriver.CT_CreateFile(this.devicePath);
 
-                            // Room for 63 UTF-16 characters; this buffer is not freed in this
-                            // method.
+                            // Room for 63 UTF-16 characters, freed once the serial number is
+                            // printed.
                             IntPtr serialNumberPtr = Marshal.AllocHGlobal(126);
                             usbDriver.CT__HidD_GetSerialNumberString(usbDriver.HidHandle, serialNumberPtr, 126);
                             Console.WriteLine(Marshal.PtrToStringAuto(serialNumberPtr));
+                            Marshal.FreeHGlobal(serialNumberPtr);
 
                             //Set the current vid and pid
                             currentConnectedIndex = j;

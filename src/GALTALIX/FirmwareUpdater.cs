@@ -139,8 +139,18 @@ namespace GALTALIX
         void FlashCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Console.WriteLine("Flashing compelted");
+            // This update is over, so its replies are no longer wanted.
+            UsbComm.RemoveDelegate(new UsbComm.UsbUpdate(ReceiveData));
             if (UpdateStatusFunc != null)
             {
+                // An exception in UpdateDevice leaves no Result to read; it is reported as a
+                // failed download.
+                if (e.Error != null)
+                {
+                    Console.WriteLine("Update failed: " + e.Error.Message);
+                    UpdateStatusFunc(StatusType.FlashComplete, (int)CompleteStatus.FailedFlashDownload);
+                    return;
+                }
                 if (e.Result == null)
                 {
                     Console.WriteLine("NUll result");
@@ -306,8 +316,10 @@ namespace GALTALIX
 
             EraseChipAck = 0xFF;
             UsbComm.Send(eraseChipPayload);
-            // No timeout: this blocks until the device answers the erase request.
-            while(EraseChipAck == 0xFF)
+            int num = 0;
+            // Waits about ten seconds; with no reply the ack stays 0xFF, which the caller treats
+            // as a failed erase.
+            while((EraseChipAck == 0xFF) && (num++ < 10000))
             {
                 Thread.Sleep(1);
             }
@@ -397,16 +409,21 @@ namespace GALTALIX
                 }
             }
 
-            if(DecryptInfo[0] == 0x25)//0x25 '%'
+            if(DecryptInfo.Length >= 3 && DecryptInfo[0] == 0x25)//0x25 '%'
             {
                 // The text after the '%' marker, less two trailing bytes, is split on commas:
-                // field 0 is the target name and field 1 is the version.
+                // field 0 is the target name and field 1 is the version. A header without the
+                // version is not a valid target.
                 var matchString = System.Text.Encoding.Default.GetString(DecryptInfo, 1, DecryptInfo.Length - 1 - 2);
                 var values = matchString.Split(',');
 
                 foreach(var str in values)
                 {
                     Console.WriteLine(str);
+                }
+                if (values.Length < 2)
+                {
+                    return false;
                 }
                 UpdateFileAppVersionStr = values[1];
 

@@ -390,8 +390,11 @@ namespace GALTALIX {
 				for (int i = 0; i < btnNames.Length; i++) {
 					SideButtons[i].Visibility = Visibility.Visible;
 					SideButtons[i].Content = btnNames[i];
-					SideButtons[i].Background = FillBackground(bgImg_hover);
-					SideButtons[i].Foreground = (System.Windows.Media.Brush)bc.ConvertFrom(TextColor);
+					// Only the first entry, the one selected on load, is drawn as selected.
+					if (i == 0) {
+						SideButtons[i].Background = FillBackground(bgImg_hover);
+						SideButtons[i].Foreground = (System.Windows.Media.Brush)bc.ConvertFrom(TextColor);
+					}
 				}
 			}
 		}

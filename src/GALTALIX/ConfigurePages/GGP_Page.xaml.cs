@@ -123,6 +123,7 @@ namespace GALTALIX.ConfigurePages
                     // sent.
                     tmpTextBox.Text = System.Convert.ToString(setting.currentValue);
                     tmpSP.Width = maxSize * 7;
+                    tmpSP.Width = iWidth;
                     tmpSP.Children.Add(tmpLbl);
                     tmpSP.Children.Add(tmpTextBox);
                     this.mainGrid.Children.Add(tmpSP);

@@ -190,8 +190,8 @@ namespace GALTALIX.ConfigurePages
         {
             try
             {
-                // Text that does not parse, such as "1.2.3" or "-", throws here and is dropped by
-                // the empty catch, so nothing is written.
+                // Text that does not parse, such as "1.2.3" or "-", throws here and is logged by
+                // the catch, so nothing is written.
                 double pulseTime = Convert.ToDouble(this.PulseTimeTextBox.Text);
                 // Same range as the highlight in the text handler: 0.1 to 25.5 inclusive.
                 if (pulseTime >= 0.1 && pulseTime <= 25.5)
@@ -206,7 +206,7 @@ namespace GALTALIX.ConfigurePages
                     LogFile.WriteToLog("Pulse time invalid: " + pulseTime);
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { LogFile.WriteToLog("Pulse time invalid: " + this.PulseTimeTextBox.Text); }
         }
 
         private void PulseTimeTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)

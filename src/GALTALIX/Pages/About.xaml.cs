@@ -26,13 +26,16 @@ namespace GALTALIX.Pages
 
         public void Refresh()
         {
+            // The USB thread may replace the arrays at any time, so each is read once.
+            byte[] appVerArry = this.appVerArry;
+            byte[] HwVerArry = this.HwVerArry;
             if (this.updaterMod != null)
             {
-                if (this.appVerArry != null)
+                if (appVerArry != null)
                 {
                     // Version formatting mirrors Updater. Three bytes are shown as dotted pairs,
                     // anything else as one big-endian 16-bit number.
-                    if (this.appVerArry.Length == 3)
+                    if (appVerArry.Length == 3)
                     {
                         this.lblSoftwareVersion.Content = string.Format("{0:D2}.{1:D2}.{2:D2}", appVerArry[0], appVerArry[1], appVerArry[2]);
                     }
@@ -45,17 +48,17 @@ namespace GALTALIX.Pages
                 {
                     this.lblSoftwareVersion.Content = "";
                 }
-                if (this.HwVerArry != null)
+                if (HwVerArry != null)
                 {
                     // Two hardware bytes come from the older layout and one byte from the newer
                     // layout.
-                    if (this.HwVerArry.Length == 2)
+                    if (HwVerArry.Length == 2)
                     {
-                        this.lblHardwareVersion.Content = string.Format("{0:D2}.{1:D2}", this.HwVerArry[0], this.HwVerArry[1]);
+                        this.lblHardwareVersion.Content = string.Format("{0:D2}.{1:D2}", HwVerArry[0], HwVerArry[1]);
                     }
                     else
                     {
-                        this.lblHardwareVersion.Content = string.Format("{0}", this.HwVerArry[0]);
+                        this.lblHardwareVersion.Content = string.Format("{0}", HwVerArry[0]);
                     }
                 }
                 else

@@ -266,9 +266,7 @@ namespace GALTALIX.Pages
                                 // Always follows with the network-properties request, so a device
                                 // that answers it switches this page to the newer layout.
                                 USB.UsbComm.Send(new byte[] { (byte)USB.UsbComm.SendType.SI_USB_NETWORK_PROPERTIES___RQST });
-                                // UpdateDel is called here without a null check, unlike the other
-                                // call sites.
-                                UpdateDel();
+                                if (UpdateDel != null) { UpdateDel(); }
                             }
                             break;
 

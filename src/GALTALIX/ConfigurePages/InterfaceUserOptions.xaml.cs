@@ -31,14 +31,12 @@ namespace GALTALIX.ConfigurePages
                 return;
             }
 
-            // Reads use even indices and the matching writes use the next odd one: 0/1, 2/3, 4/5,
-            // 6/7, 8/9, 10/11.
-            ArrtiDevice.IUOProg12VOutModeValues setting = (ArrtiDevice.IUOProg12VOutModeValues)this.Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 0);
+            ArrtiDevice.IUOProg12VOutModeValues setting = (ArrtiDevice.IUOProg12VOutModeValues)this.Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetProg12VOut);
             // While a list is open it is not rebuilt, so a repeated Refresh cannot wipe the entry
             // the user is choosing.
             if (this.Prog12VOptions.IsDropDownOpen == false)
             {
-                ArrtiDevice.IUOProg12VOutModeValues[] options = (ArrtiDevice.IUOProg12VOutModeValues[])this.Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 22);
+                ArrtiDevice.IUOProg12VOutModeValues[] options = (ArrtiDevice.IUOProg12VOutModeValues[])this.Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetAllAvailableProg12VOutModes);
                 // Removing from the last item down keeps the remaining indices valid during the
                 // loop.
                 for (int i = (this.Prog12VOptions.Items.Count - 1); i >= 0; --i)
@@ -64,7 +62,7 @@ namespace GALTALIX.ConfigurePages
                 // typed is kept.
                 if (this.PulseTimeTextBox.IsFocused == false)
                 {
-                    double pulseTime = (double)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 4);
+                    double pulseTime = (double)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetSwcPulseTime);
                     this.PulseTimeTextBox.Text = pulseTime.ToString();
                 }
             }
@@ -73,7 +71,7 @@ namespace GALTALIX.ConfigurePages
                 this.DP_SwcPulseTime.Visibility = Visibility.Collapsed;
             }
 
-            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 17))
+            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.PionnerPBLogicAvail))
             {
                 this.DP_Pioneer.Visibility = Visibility.Visible;
                 if (this.PioneerPbOptions.IsDropDownOpen == false)
@@ -84,7 +82,7 @@ namespace GALTALIX.ConfigurePages
                     }
                     this.PioneerPbOptions.Items.Add("On");
                     this.PioneerPbOptions.Items.Add("Off");
-                    bool pioneer = (bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 2);
+                    bool pioneer = (bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetPioneerPBMode);
                     // "On" and "Off" must match the strings compared in the close handler.
                     this.PioneerPbOptions.SelectedIndex = this.PioneerPbOptions.Items.IndexOf(pioneer ? "On" : "Off");
                     LogFile.WriteToLog("PioneerPb selected: " + this.PioneerPbOptions.SelectedIndex);
@@ -96,7 +94,7 @@ namespace GALTALIX.ConfigurePages
                 LogFile.WriteToLog("Pioneer PB not available");
             }
 
-            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 19))
+            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.ChimeVolumeAvail))
             {
                 this.DP_ChimeVolume.Visibility = Visibility.Visible;
                 if (this.ChimeVolumeOptions.IsDropDownOpen == false)
@@ -109,7 +107,7 @@ namespace GALTALIX.ConfigurePages
                     // selection.
                     this.ChimeVolumeOptions.Items.Add(ArrtiDevice.IUOChimeVolumeValues.Normal.ToString());
                     this.ChimeVolumeOptions.Items.Add(ArrtiDevice.IUOChimeVolumeValues.High.ToString());
-                    ArrtiDevice.IUOChimeVolumeValues chime = (ArrtiDevice.IUOChimeVolumeValues)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 6);
+                    ArrtiDevice.IUOChimeVolumeValues chime = (ArrtiDevice.IUOChimeVolumeValues)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetChimeVolume);
                     this.ChimeVolumeOptions.SelectedIndex = this.ChimeVolumeOptions.Items.IndexOf(chime.ToString());
                     LogFile.WriteToLog("ChimeVolume selected: " + this.ChimeVolumeOptions.SelectedIndex);
                 }
@@ -119,20 +117,20 @@ namespace GALTALIX.ConfigurePages
                 this.DP_ChimeVolume.Visibility = Visibility.Collapsed;
             }
 
-            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 20))
+            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.RealTimeFadeAvail))
             {
                 this.DP_Fade.Visibility = Visibility.Visible;
-                this.ChkB_Fade.IsChecked = (bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 8);
+                this.ChkB_Fade.IsChecked = (bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetRealTimeFade);
             }
             else
             {
                 this.DP_Fade.Visibility = Visibility.Collapsed;
             }
 
-            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 21))
+            if ((bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.HvacControlAvail))
             {
                 this.DP_Hvac.Visibility = Visibility.Visible;
-                this.ChkB_Hvac.IsChecked = (bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 10);
+                this.ChkB_Hvac.IsChecked = (bool)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetHvacControl);
             }
             else
             {
@@ -148,14 +146,14 @@ namespace GALTALIX.ConfigurePages
             if (this.Prog12VOptions.SelectedItem != null)
             {
                 ArrtiDevice.IUOProg12VOutModeValues opt = (ArrtiDevice.IUOProg12VOutModeValues)Enum.Parse(typeof(ArrtiDevice.IUOProg12VOutModeValues), Prog12VOptions.SelectedItem.ToString());
-                Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 1, opt);
+                Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.SetProg12VOut, opt);
 
                 switch (opt)
                 {
                     case ArrtiDevice.IUOProg12VOutModeValues.Pulsed:
                         // The pulse row is shown at once with the device value instead of waiting
                         // for the next Refresh.
-                        double pulseTime = (double)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 4);
+                        double pulseTime = (double)Arrti.GetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.GetSwcPulseTime);
                         this.PulseTimeTextBox.Text = pulseTime.ToString();
                         this.DP_SwcPulseTime.Visibility = Visibility.Visible;
                         break;
@@ -172,7 +170,7 @@ namespace GALTALIX.ConfigurePages
             if (this.PioneerPbOptions.SelectedItem != null)
             {
                 bool opt = this.PioneerPbOptions.SelectedItem.ToString() == "On" ? true : false;
-                this.Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 3, opt);
+                this.Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.SetPioneerPBMode, opt);
             }
         }
 
@@ -182,7 +180,7 @@ namespace GALTALIX.ConfigurePages
             if (this.ChimeVolumeOptions.SelectedItem != null)
             {
                 ArrtiDevice.IUOChimeVolumeValues opt = (ArrtiDevice.IUOChimeVolumeValues)Enum.Parse(typeof(ArrtiDevice.IUOChimeVolumeValues), ChimeVolumeOptions.SelectedItem.ToString());
-                Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 7, opt);
+                Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.SetChimeVolume, opt);
             }
         }
 
@@ -196,7 +194,7 @@ namespace GALTALIX.ConfigurePages
                 // Same range as the highlight in the text handler: 0.1 to 25.5 inclusive.
                 if (pulseTime >= 0.1 && pulseTime <= 25.5)
                 {
-                    Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 5, pulseTime);
+                    Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.SetSwcPulseTime, pulseTime);
                     // Convert.ToByte rounds to the nearest whole number, so 2.5 prints 2 while 2.5
                     // is what gets written.
                     Console.WriteLine("Pulse value " + Convert.ToByte(pulseTime));
@@ -253,13 +251,13 @@ namespace GALTALIX.ConfigurePages
         private void ChkB_Fade_Click(object sender, RoutedEventArgs e)
         {
             CheckBox c = (CheckBox)sender;
-            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 9, c.IsChecked);
+            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.SetRealTimeFade, c.IsChecked);
         }
 
         private void ChkB_Hvac_Click(object sender, RoutedEventArgs e)
         {
             CheckBox c = (CheckBox)sender;
-            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, 11, c.IsChecked);
+            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.InterfaceUserOptions, (int)ArrtiDevice.IUOKeys.SetHvacControl, c.IsChecked);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace GALTALIX.ConfigurePages
 
             ArrtiDevice.VehicleSettingsTopMenuItem[] TopMenuItems;
 
-            TopMenuItems = (ArrtiDevice.VehicleSettingsTopMenuItem[])this.Arrti.GetValue(ArrtiDevice.ArrtiModules.VehicleSettings, 0);
+            TopMenuItems = (ArrtiDevice.VehicleSettingsTopMenuItem[])this.Arrti.GetValue(ArrtiDevice.ArrtiModules.VehicleSettings, (int)ArrtiDevice.VehicleSettingKey.GetTopMenu);
 
             // Returning before the clear keeps whatever controls were already on screen.
             if (TopMenuItems == null)
@@ -169,9 +169,9 @@ namespace GALTALIX.ConfigurePages
 
             ArrtiDevice.VehicleSettingsSubMenuItem[] SubMenuItems;
 
-            // The same module is queried as for the top menu, with 1 and the group key instead of
-            // 0.
-            SubMenuItems = (ArrtiDevice.VehicleSettingsSubMenuItem[])this.Arrti.GetValue(ArrtiDevice.ArrtiModules.VehicleSettings, 1, key);
+            // The same module is queried as for the top menu, with GetSubMenu and the group key
+            // instead of GetTopMenu.
+            SubMenuItems = (ArrtiDevice.VehicleSettingsSubMenuItem[])this.Arrti.GetValue(ArrtiDevice.ArrtiModules.VehicleSettings, (int)ArrtiDevice.VehicleSettingKey.GetSubMenu, key);
 
             if (null == SubMenuItems)
             {
@@ -478,7 +478,7 @@ namespace GALTALIX.ConfigurePages
             SetItem.action = ArrtiDevice.VehicleSettingActionType.Decrement;
             SetItem.setValue = 0;
 
-            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, 2, SetItem);
+            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, (int)ArrtiDevice.VehicleSettingKey.SetSetting, SetItem);
         }
 
         private void IncrementButton_Click(object sender, EventArgs e)
@@ -491,7 +491,7 @@ namespace GALTALIX.ConfigurePages
             SetItem.action = ArrtiDevice.VehicleSettingActionType.Increment;
             SetItem.setValue = 0;
 
-            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, 2, SetItem);
+            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, (int)ArrtiDevice.VehicleSettingKey.SetSetting, SetItem);
         }
 
         private void ToggleButton_Click(object sender, EventArgs e)
@@ -506,7 +506,7 @@ namespace GALTALIX.ConfigurePages
 
             // The checkbox has already flipped its own IsChecked on click, but the device only
             // gets a Toggle. If the device rejects it, the box stays out of step until a redraw.
-            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, 2, SetItem);
+            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, (int)ArrtiDevice.VehicleSettingKey.SetSetting, SetItem);
         }
 
         /// <summary>
@@ -531,7 +531,7 @@ namespace GALTALIX.ConfigurePages
 
             SetItem.action = ArrtiDevice.VehicleSettingActionType.SetValue;
 
-            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, 2, SetItem);
+            this.Arrti.SetValue(ArrtiDevice.ArrtiModules.VehicleSettings, (int)ArrtiDevice.VehicleSettingKey.SetSetting, SetItem);
         }
 
         #endregion

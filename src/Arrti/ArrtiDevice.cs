@@ -647,7 +647,7 @@ namespace Arrti
                 ArrtiModules module = ArrtiModules.MasterControl;
 
                 //disconnect
-                if (type == 0)
+                if (type == (byte)USB.Usb_Packets.Connection_State)
                 {
                     // For a connection change inData[0] is the connected flag. Non zero starts
                     // pinging toward an identity reply. Zero clears every cached identity value,
@@ -672,7 +672,7 @@ namespace Arrti
                     }
                 }
                 //rx
-                else if (type == 1)
+                else if (type == (byte)USB.UsbComm.UsbMsgType.DAT)
                 {
                     byte[] data = inData;
                     // Only frames starting with the 0xAA 0x55 sync bytes are routed. Anything else

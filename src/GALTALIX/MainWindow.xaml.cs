@@ -194,9 +194,9 @@ namespace GALTALIX {
 
 		//update ui when connected or not
 		private void UsbUpdate(byte type, byte[] inData) {
-			// Only message type 0 changes the connection display; every other type is ignored
-			// here.
-			if (type == 0) {
+			// Only connection-state messages change the connection display; every other type is
+			// ignored here.
+			if (type == (byte)Usb_Packets.Connection_State) {
 				UpdateUi(UIUPdate.USB);
 			}
 		}

@@ -140,16 +140,16 @@ namespace GALTALIX.ConfigurePages
             if (sNames.Length != 4) { return; }
             // Convert.ToInt16 throws on text that is not a number or is out of range, so keys must
             // fit in a short.
-            int iKey = System.Convert.ToInt16(sNames[1]);
-            int iGroup = System.Convert.ToInt16(sNames[2]);
+            int iGroupKey = System.Convert.ToInt16(sNames[1]);
+            int iSettingKey = System.Convert.ToInt16(sNames[2]);
             int iValKey = System.Convert.ToInt16(sNames[3]);
-            System.Console.WriteLine("Changing setting [" + iKey + "|" + iGroup + "|" + iValKey + "]");
+            System.Console.WriteLine("Changing setting [" + iGroupKey + "|" + iSettingKey + "|" + iValKey + "]");
             System.Collections.Generic.List<GGP.GGPDevice.GGP_Setting> tmpSetting;
-            tmpSetting = this.GGPDev.GetSettings(iKey);
+            tmpSetting = this.GGPDev.GetSettings(iGroupKey);
             int i;
             for (i = 0; i < tmpSetting.Count; i++)
             {
-                if (tmpSetting[i].key == iGroup) { break; }
+                if (tmpSetting[i].key == iSettingKey) { break; }
             }
             // If the setting is not found in a fresh fetch, nothing is sent.
             if (i == tmpSetting.Count) { return; }
@@ -165,7 +165,7 @@ namespace GALTALIX.ConfigurePages
             }
             if (found)
             {
-                this.GGPDev.SetSetting(iKey, iGroup, valueKey);
+                this.GGPDev.SetSetting(iGroupKey, iSettingKey, valueKey);
             }
         }
 
@@ -176,15 +176,15 @@ namespace GALTALIX.ConfigurePages
 
             sNames = cb.Name.Split('_');
             if (sNames.Length != 3) { return; }
-            int iKey = System.Convert.ToInt16(sNames[1]);
-            int iGroup = System.Convert.ToInt16(sNames[2]);
-            System.Console.WriteLine("Changing setting ["+iKey + "|" + iGroup+"]");
+            int iGroupKey = System.Convert.ToInt16(sNames[1]);
+            int iSettingKey = System.Convert.ToInt16(sNames[2]);
+            System.Console.WriteLine("Changing setting ["+iGroupKey + "|" + iSettingKey+"]");
             System.Collections.Generic.List<GGP.GGPDevice.GGP_Setting> tmpSetting;
-            tmpSetting = this.GGPDev.GetSettings(iKey);
+            tmpSetting = this.GGPDev.GetSettings(iGroupKey);
             int i;
             for (i = 0; i < tmpSetting.Count; i++)
             {
-                if (tmpSetting[i].key == iGroup) { break; }
+                if (tmpSetting[i].key == iSettingKey) { break; }
             }
             if (i == tmpSetting.Count) { return; }
             int valueKey = 0;
@@ -202,7 +202,7 @@ namespace GALTALIX.ConfigurePages
             }
             if (found)
             {
-                this.GGPDev.SetSetting(iKey, iGroup, valueKey);
+                this.GGPDev.SetSetting(iGroupKey, iSettingKey, valueKey);
             }
         }
     }

@@ -295,10 +295,10 @@ namespace GALTALIX
             byte[] data = new byte[] { (byte)UsbCommands.USB_MSG_SWITCH_APP, 0 };
             SwitchAppAck = 0xFF;
             UsbComm.Send(data);
-            int num = 0;
+            int waits = 0;
             // Waits about 1.5 s; if no reply comes, the method returns 0, so a silent device
             // counts as success.
-            while ((SwitchAppAck == 0xFF) && (num++ < 1500))
+            while ((SwitchAppAck == 0xFF) && (waits++ < 1500))
             {
                 Thread.Sleep(1);
             }
@@ -316,10 +316,10 @@ namespace GALTALIX
 
             EraseChipAck = 0xFF;
             UsbComm.Send(eraseChipPayload);
-            int num = 0;
+            int waits = 0;
             // Waits about ten seconds; with no reply the ack stays 0xFF, which the caller treats
             // as a failed erase.
-            while((EraseChipAck == 0xFF) && (num++ < 10000))
+            while((EraseChipAck == 0xFF) && (waits++ < 10000))
             {
                 Thread.Sleep(1);
             }
@@ -364,14 +364,14 @@ namespace GALTALIX
 
             FlashDataAck = 0xFF;
             UsbComm.Send(data);
-            int num = 0;
+            int waits = 0;
             while ((FlashDataAck == 0xFF))
             {
                 Thread.Sleep(1);
-                num++;
+                waits++;
                 // About one second without a reply returns 5, which the caller treats as a failed
                 // line.
-                if (num > 1000)
+                if (waits > 1000)
                 {
                     return 5;
                 }
@@ -396,13 +396,13 @@ namespace GALTALIX
             Array.Copy(sourceArray, 0, dataArray, 3, length);
             FileInfo = false;
             UsbComm.Send(dataArray);
-            int num = 0;
+            int waits = 0;
             // Waits about two seconds (200 waits of 10 ms) for the decrypted header.
             while (FileInfo == false)
             {
                 Thread.Sleep(10);
-                num++;
-                if (num > 200)
+                waits++;
+                if (waits > 200)
                 {
                     System.Windows.MessageBox.Show("Failed receiving a response!", "Update Failed", MessageBoxButton.OK);
                     return false;

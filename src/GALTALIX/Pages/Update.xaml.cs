@@ -177,9 +177,9 @@ namespace GALTALIX.Pages
         // ***************************************************
         private void UsbUpdate(byte type, byte[] inData)
         {
-            // sI is the count of bytes after the fixed fields, which are 2 header bytes, then
-            // 2+3+16 value bytes in the older layout.
-            int sI;
+            // nameLength is the count of bytes after the fixed fields, which are 2 header bytes,
+            // then 2+3+16 value bytes in the older layout.
+            int nameLength;
 
             switch ((USB.UsbComm.ReceiveType)type)
             {
@@ -245,13 +245,13 @@ namespace GALTALIX.Pages
                                 // inData[1] counts the version, serial and name bytes. For
                                 // example, 29 gives 29-21 = 8 name bytes, read from indices 23 to
                                 // 30.
-                                sI = inData[1] - 2 - 3 - 16;
-                                if (sI > 0)
+                                nameLength = inData[1] - 2 - 3 - 16;
+                                if (nameLength > 0)
                                 {
-                                    for (int i = 0; i < sI; i++)
+                                    for (int i = 0; i < nameLength; i++)
                                     {
                                         // Only printable ASCII (32 to 126) is kept, so other bytes
-                                        // are dropped and the name can be shorter than sI.
+                                        // are dropped and the name can be shorter than nameLength.
                                         if (inData[23 + i] >= 32 && inData[23 + i] <= 126)
                                         {
                                             this.ProductName += System.Convert.ToChar(inData[23 + i]).ToString();
@@ -306,10 +306,10 @@ namespace GALTALIX.Pages
 
                             // The same subtraction as the older layout is used, and it still comes
                             // to 21 bytes before the name (1+2+2+16).
-                            sI = inData[1] - 2 - 3 - 16;
-                            if (sI > 0)
+                            nameLength = inData[1] - 2 - 3 - 16;
+                            if (nameLength > 0)
                             {
-                                for (int i = 0; i < sI; i++)
+                                for (int i = 0; i < nameLength; i++)
                                 {
                                     if (inData[23 + i] >= 32 && inData[23 + i] <= 126)
                                     {

@@ -20,8 +20,8 @@ namespace Arrti.Base
             //add 5 to lenth so it is the proper length when returning the buffer
             byte[] buf = new byte[length + 5];
             //set the header data
-            buf[0] = (byte)0xAA;
-            buf[1] = (byte)0x55;
+            buf[0] = 0xAA;
+            buf[1] = 0x55;
             buf[2] = major;
             buf[3] = minor;
             buf[4] = length;

@@ -674,79 +674,78 @@ namespace Arrti
                 //rx
                 else if (type == (byte)USB.UsbComm.UsbMsgType.DAT)
                 {
-                    byte[] data = inData;
                     // Only frames starting with the 0xAA 0x55 sync bytes are routed. Anything else
                     // is dropped without a UI update.
-                    if (data[0] == 0xAA && data[1] == 0x55)
+                    if (inData[0] == 0xAA && inData[1] == 0x55)
                     {
                         // Byte 2 is the major command and picks the module. A module's frames are
                         // ignored until its object exists, which happens only after the module
                         // configuration reply (0x08) sets its bit.
-                        switch (data[2])
+                        switch (inData[2])
                         {
                             //** MASTER CONTROL **
-                            case (byte)0x10:
+                            case 0x10:
                                 module = ArrtiModules.MasterControl;
-                                update = Rx(data);
+                                update = Rx(inData);
                                 break;
                             // ** HVAC **
-                            case (byte)0x20:
+                            case ArrtiHvac.MAJOR_CMD:
                                 if (Modules.Hvac != null)
                                 {
                                     module = ArrtiModules.HVAC;
-                                    update = Modules.Hvac.Rx(data);
+                                    update = Modules.Hvac.Rx(inData);
                                 }
                                 break;
                             // ** DRIVER ASSIST **
-                            case (byte)0x30:
+                            case 0x30:
                                 // Driver assistance, SWC and diagnostics have no handler. Their
                                 // frames set the module but leave update false, so the UI is never
                                 // called for them.
                                 module = ArrtiModules.DriverAssistance;
                                 break;
                             // ** INFO **
-                            case (byte)0x40:
+                            case ArrtiInfotainment.MAJOR_CMD:
                                 if (Modules.Infotainment != null)
                                 {
                                     module = ArrtiModules.Infotainment;
-                                    update = Modules.Infotainment.Rx(data);
+                                    update = Modules.Infotainment.Rx(inData);
                                 }
                                 break;
                             // ** SWC **
-                            case (byte)0x50:
+                            case 0x50:
                                 module = ArrtiModules.SWC;
                                 break;
                             // ** DIAGNOSTICS **
-                            case (byte)0x60:
+                            case 0x60:
                                 module = ArrtiModules.Diagnostics;
                                 break;
                             // ** VEHICLE SETTINGS **
-                            case (byte)0x70:
+                            case 0x70:
                             // Majors 0x70 to 0x7A all belong to vehicle settings. 0x70 is the
                             // generic protocol query, and the others are vehicle specific
                             // protocols sorted out inside ArrtiVehicleSettings.Rx.
-                            case (byte)0x71:
-                            case (byte)0x72:
-                            case (byte)0x73:
-                            case (byte)0x74:
-                            case (byte)0x75:
-                            case (byte)0x76:
-                            case (byte)0x77:
-                            case (byte)0x78:
-                            case (byte)0x79:
-                            case (byte)0x7A:
+                            case 0x71:
+                            case 0x72:
+                            case 0x73:
+                            case 0x74:
+                            case 0x75:
+                            case 0x76:
+                            case 0x77:
+                            case 0x78:
+                            case 0x79:
+                            case 0x7A:
                                 if (Modules.VehicleSettings != null)
                                 {
                                     module = ArrtiModules.VehicleSettings;
-                                    update = Modules.VehicleSettings.Rx(data);
+                                    update = Modules.VehicleSettings.Rx(inData);
                                 }
                                 break;
                             // ** INTERFACE USER OPTIONS
-                            case (byte)0x90:
+                            case ArrtiInterfaceUserOptions.MAJOR_CMD:
                                 if (Modules.InterfaceUserOptions != null)
                                 {
                                     module = ArrtiModules.InterfaceUserOptions;
-                                    update = Modules.InterfaceUserOptions.Rx(data);
+                                    update = Modules.InterfaceUserOptions.Rx(inData);
                                 }
                                 break;
                         }
@@ -2689,7 +2688,7 @@ namespace Arrti
                             break;
                         case IUOKeys.GetSwcPulseTime:
                             // The stored byte is in tenths of a second, so 25 becomes 2.5.
-                            val = (double)ConvertSwcPulseTime(Prog12VOutPulseTime);
+                            val = ConvertSwcPulseTime(Prog12VOutPulseTime);
                             break;
                         case IUOKeys.GetChimeVolume:
                             val = (IUOChimeVolumeValues)ChimeVol;

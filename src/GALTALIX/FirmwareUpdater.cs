@@ -228,7 +228,7 @@ namespace GALTALIX
             // untouched.
             byte EraseChipResult = EraseChip();
 
-            if (EraseChipResult == (byte)0)
+            if (EraseChipResult == 0)
             {
                 Console.WriteLine("Erased chip");
             }
@@ -260,7 +260,7 @@ namespace GALTALIX
                     return;
                 }
                 flashResult = SendFlashData(flashData, (byte)length, lineNumber);
-                if(flashResult != (byte)0)
+                if(flashResult != 0)
                 {
                     rdr.Close();
                     e.Result = CompleteStatus.FailedFlashDownload;
@@ -280,9 +280,9 @@ namespace GALTALIX
 
             byte switchResult = SwitchApp();
 
-            if(switchResult != (byte)0)
+            if(switchResult != 0)
             {
-                Console.WriteLine("SwitchRet: " + switchResult);;
+                Console.WriteLine("SwitchRet: " + switchResult);
                 e.Result = CompleteStatus.FailedSwitchApp;
                 return;
             }

@@ -175,7 +175,7 @@ namespace GALTALIX {
 			//Sets Pages
 			ConfigurePage = new Configure(ggp, Arrti);
 			// The updater page is built before About because About takes it as an argument.
-			UpdaterPage = new Updater(); ;
+			UpdaterPage = new Updater();
 			SupportPage = new Support();
 			AboutPage = new About(UpdaterPage);
 
@@ -413,16 +413,14 @@ namespace GALTALIX {
 		public ImageBrush FillBackground(string relativePath) {
 			// A relative path is resolved against the app's base location, so the Resources folder
 			// has to sit beside it.
-			ImageBrush tempImage = new ImageBrush {
+			return new ImageBrush {
 				ImageSource = new BitmapImage(new Uri(relativePath, UriKind.RelativeOrAbsolute))
 			};
-			return tempImage;
 		}
 
 		// creates and sets image
 		private BitmapImage SetImage(string relativePath) {
-			BitmapImage image = new BitmapImage(new Uri(relativePath, UriKind.Absolute));
-			return image;
+			return new BitmapImage(new Uri(relativePath, UriKind.Absolute));
 		}
 
 		// Shows a side button with the given content

@@ -41,7 +41,7 @@ namespace GALTALIX.Pages
                     }
                     else
                     {
-                        this.lblSoftwareVersion.Content = string.Format("{0}", (int)(appVerArry[0] << 8) | appVerArry[1]);
+                        this.lblSoftwareVersion.Content = string.Format("{0}", (appVerArry[0] << 8) | appVerArry[1]);
                     }
                 }
                 else
@@ -89,7 +89,6 @@ namespace GALTALIX.Pages
             this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 this.Refresh();
-                return;
             }));
         }
 

@@ -5,6 +5,7 @@ using Xunit;
 using Keys = Arrti.ArrtiDevice.IUOKeys;
 using Mod = Arrti.ArrtiDevice.ArrtiModules;
 using VsAction = Arrti.ArrtiDevice.VehicleSettingActionType;
+using VsKey = Arrti.ArrtiDevice.VehicleSettingKey;
 
 namespace GALTALIX.Tests
 {
@@ -51,7 +52,7 @@ namespace GALTALIX.Tests
             item.Key = key;
             item.action = action;
             item.setValue = setValue;
-            arrti.SetValue(Mod.VehicleSettings, 2, item);
+            arrti.SetValue(Mod.VehicleSettings, (int)VsKey.SetSetting, item);
         }
 
         /// <summary>
@@ -70,7 +71,7 @@ namespace GALTALIX.Tests
 
         private static ArrtiDevice.VehicleSettingsSubMenuItem SubMenuItem(ArrtiDevice arrti, int topMenu, string name)
         {
-            return ((ArrtiDevice.VehicleSettingsSubMenuItem[])arrti.GetValue(Mod.VehicleSettings, 1, topMenu)).Single(i => i.Name == name);
+            return ((ArrtiDevice.VehicleSettingsSubMenuItem[])arrti.GetValue(Mod.VehicleSettings, (int)VsKey.GetSubMenu, topMenu)).Single(i => i.Name == name);
         }
 
         [Fact]
@@ -170,7 +171,7 @@ namespace GALTALIX.Tests
             Assert.True(Wrote(start, 0x73, 0x98));
 
             Module.Reply(Frame(0x73, 0x03, 1));
-            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0);
+            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, (int)VsKey.GetTopMenu);
             Assert.Equal(new[] { "Display", "Safety & Driving Assistance", "Trailer Settings" }, top.Select(t => t.Name));
             Assert.Equal("Spanish", SubMenuItem(arrti, top[0].Key, "Language").CurrentValueStr);
             Assert.Equal(new[] { "1", "2", "3", "4" }, SubMenuItem(arrti, top[2].Key, "Trailer Selection").StrValues);
@@ -187,7 +188,7 @@ namespace GALTALIX.Tests
         public void VehicleSettingsCh41SendsTheValueOfANumericListAndThePositionOfAStringList()
         {
             ArrtiDevice arrti = VehicleSettings(0x20, 0x73, 0, 0, 0, 0, 0, 0, 0, 0, 0x04, 0);
-            int trailer = ((ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0)).Single().Key;
+            int trailer = ((ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, (int)VsKey.GetTopMenu)).Single().Key;
             int mark = Module.Mark();
 
             // Positions in the page's lists: "4" and "1" of Trailer Selection, the last brake setting.
@@ -207,7 +208,7 @@ namespace GALTALIX.Tests
             Assert.True(Wrote(start, 0x74, 0x1D));
 
             Module.Reply(Frame(0x74, 0x1B, 3));
-            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0);
+            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, (int)VsKey.GetTopMenu);
             Assert.Equal("Display", top.Single().Name);
             Assert.Equal("MPG US", SubMenuItem(arrti, top[0].Key, "Consumption Units").CurrentValueStr);
 
@@ -229,7 +230,7 @@ namespace GALTALIX.Tests
 
             Module.Reply(Frame(0x77, 0x03, 2));
             Module.Reply(Frame(0x77, 0x15, 1));
-            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0);
+            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, (int)VsKey.GetTopMenu);
             Assert.Equal("Shift From P", SubMenuItem(arrti, top.Single().Key, "Automatic Door Lock").CurrentValueStr);
             Assert.Equal("1", SubMenuItem(arrti, top.Single().Key, "Headlamp Sensitivity").CurrentValueStr);
 
@@ -246,7 +247,7 @@ namespace GALTALIX.Tests
         {
             // Headlamp sensitivity, 1 to 5, at 2 and then at 1.
             ArrtiDevice arrti = VehicleSettings(0x02, 0x77, 0x02, 0);
-            int display = ((ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0)).Single().Key;
+            int display = ((ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, (int)VsKey.GetTopMenu)).Single().Key;
             int headlamp = SubMenuItem(arrti, display, "Headlamp Sensitivity").Key;
             Module.Reply(Frame(0x77, 0x15, 2));
             int mark = Module.Mark();
@@ -267,7 +268,7 @@ namespace GALTALIX.Tests
             Assert.True(Wrote(start, 0x76, 0x05));
 
             Module.Reply(Frame(0x76, 0x06, 1));
-            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, 0);
+            ArrtiDevice.VehicleSettingsTopMenuItem[] top = (ArrtiDevice.VehicleSettingsTopMenuItem[])arrti.GetValue(Mod.VehicleSettings, (int)VsKey.GetTopMenu);
             Assert.Equal("Metric", SubMenuItem(arrti, top.Single().Key, "Units").CurrentValueStr);
 
             int mark = Module.Mark();
